@@ -6,7 +6,6 @@ using CMS.Framework.Expression.Abstractions;
 using CMS.Framework.Variable;
 using CMS.Unit.RuntimeValue.Abstractions;
 using CMS.Unit.Variable.Abstractions;
-using CMS.Unit.Variable.Models;
 using CMS.Unit.Variable.Models.Entities;
 
 using Microsoft.Extensions.DependencyInjection;

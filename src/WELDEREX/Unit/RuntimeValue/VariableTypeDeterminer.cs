@@ -373,15 +373,15 @@ public class VariableTypeDeterminer : VariableAdapterGroup, IVariableTypeDetermi
                     // Each one needs an existing record, because the result is dereferenced
                     // without a null check.
                     var data = await varDataRepo.GetByIdAsync(item.Value.Tag.Id);
-                    if (item.Value.Tag.ScopeType == VariableScopeType.Local)
+                    if (item.Value.Tag.ScopeType == VariableScopeType.Global)
                     {
-                        // Local-scope variables keep one exit value, taken from the default
+                        // Global-scope variables keep one exit value, taken from the default
                         // cache's raw value and stored in display-string form.
                         data!.ExitValue = item.Value.Tag.ToDisplayString(this.CachePool.Default.Raws.GetValueOrDefault(item.Key)?.Value);
                     }
                     else
                     {
-                        // Non-local variables store one exit value per known client, keyed by
+                        // Client-scope variables store one exit value per known client, keyed by
                         // client id. Only clients present at unload are written; existing entries
                         // for other ids are left as they were.
                         var clientIds = clientInfoService.GetAllClientInfo();

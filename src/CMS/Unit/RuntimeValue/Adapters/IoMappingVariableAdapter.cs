@@ -193,7 +193,7 @@ namespace CMS.Unit.RuntimeValue.Adapters
                 };
             }
 
-            var retResult = await RootAdapter.WriteVariableAsync(varDict, token, backFoceSet);
+            var retResult = await RootAdapter.WriteVariableAsync(varDict, traceId, backFoceSet, force, token);
 
             if (retResult?.Content != null)
             {
