@@ -316,9 +316,7 @@ public class VariableTypeDeterminer : VariableAdapterGroup, IVariableTypeDetermi
         activity?.SetTag("variable", string.Join(",", names));
         activity?.SetTag("origin.traceid", traceId);
         var rerult = await base.ReadVariableAsync(names, traceId, token);
-        // Stopwatch ticks are treated as TimeSpan ticks (100 ns). This matches real time only
-        // where Stopwatch.Frequency is 10,000,000.
-        DelayMeter.readDelay.Add(new TimeSpan(Stopwatch.GetTimestamp() - delayProfile).TotalMilliseconds);
+        DelayMeter.readDelay.Add(Stopwatch.GetElapsedTime(delayProfile).TotalMilliseconds);
         rerult.TraceId = activity?.TraceId.ToString();
         return rerult;
     }
@@ -345,7 +343,7 @@ public class VariableTypeDeterminer : VariableAdapterGroup, IVariableTypeDetermi
             activity?.SetTag($"variable.{item.Key}", item.Value);
         }
         var rerult = await base.WriteVariableAsync(variables, traceId, notifyVariables, force, token);
-        DelayMeter.writeDelay.Add(new TimeSpan(Stopwatch.GetTimestamp() - delayProfile).TotalMilliseconds);
+        DelayMeter.writeDelay.Add(Stopwatch.GetElapsedTime(delayProfile).TotalMilliseconds);
         // The base result may be null, and then it is returned as is.
         if (rerult is not null)
         {
