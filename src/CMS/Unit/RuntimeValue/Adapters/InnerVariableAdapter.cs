@@ -223,7 +223,7 @@ public class InnerVariableAdapter :
                         // On a conversion failure the box keeps its previous value. Only the
                         // returned quality reports the failure.
                         ret[var.Key] = DataQuality.BadOfflineOrInaccess;
-                        RuntimeValueActivitySource.InnerSetValueFail(traceId, tag.Tag.Id, tag.Tag.Name, prev, box.value?.Value?.ToString(), ex.ToString());
+                        RuntimeValueActivitySource.InnerSetValueFail(traceId, tag.Tag.Id, tag.Tag.Name, prev, var.Value?.ToString(), ex.ToString());
                     }
 
                 }
