@@ -192,8 +192,8 @@ public class SnapshotCacheFunctions
             return null;
         }
 
-        // Records that are null or not decimal, float or double are dropped, so the rate needs two
-        // convertible records among the latest two.
+        // Records that are null or not numeric are dropped, so the rate needs two convertible
+        // records among the latest two.
         var values = _cache.GetValues(var_name, 2)
             .Where(x => x.Value is not null && CanConvertToDecimal(x.Value.GetType()))
             .Select(x => (x.Key, Convert.ToDecimal(x.Value))).ToArray();
@@ -238,9 +238,8 @@ public class SnapshotCacheFunctions
         {
             return false;
         }
-        // Integer types are not accepted, so integer tags yield null in the decimal-based
-        // functions.
-        return type == typeof(decimal) || type == typeof(float) || type == typeof(double);
+        // Integer types are accepted too, so integer tags work in the decimal-based functions.
+        return Type.GetTypeCode(type) is >= TypeCode.SByte and <= TypeCode.Decimal;
     }
 
     private T? GetValue<T>(object value)
@@ -253,7 +252,7 @@ public class SnapshotCacheFunctions
         if (typeof(T) == typeof(decimal)
             || typeof(T) == typeof(decimal?))
         {
-            // Only float and double are converted; any other type is cast as is and throws
+            // Numeric values are converted; any other type is cast as is and throws
             // InvalidCastException if it does not match T.
             if (value is not decimal && CanConvertToDecimal(value.GetType()))
             {

@@ -209,16 +209,14 @@ namespace CMS.Unit.RuntimeValue.Adapters
                     RuntimeValueActivitySource.ExpressionNotFound(traceId?.ToString(), name);
                 }
             }
-            // Each requested name adds exactly one entry, so results.Count equals the number of
-            // distinct names. It is zero only for an empty request. SomeFailed needs a duplicate
-            // name in the list to make the counts differ. Otherwise a partly unknown request still
-            // returns NoAction.
+            // Each requested name adds exactly one entry, so results.Count is zero only for an
+            // empty request. A request with an unknown name gives SomeFailed.
             var resultCode = ReadWriteCodeResult.NoAction;
             if (results.Count == 0)
             {
                 resultCode = ReadWriteCodeResult.Failed;
             }
-            else if (results.Count != names.Count && hasErr)
+            else if (hasErr)
             {
                 resultCode = ReadWriteCodeResult.SomeFailed;
             }
