@@ -128,14 +128,12 @@ namespace CMS.Unit.RuntimeValue.Adapters
 
             if (retResult?.Content != null)
             {
-                foreach (var item in retResult.Content)
+                // Every point gets the value of its wired variable, also where several points
+                // share one.
+                foreach (var item in mapMap)
                 {
-                    // Several points may map to one wired variable; this reverse search keeps only
-                    // the first matching point, so other points sharing that variable get no value
-                    // here.
-                    var hasOkey = mapMap.FirstOrDefault(x => x.Value == item.Key);
-                    if (hasOkey.Key != null)
-                        retMap[hasOkey.Key] = item.Value;
+                    if (retResult.Content.TryGetValue(item.Value, out var value))
+                        retMap[item.Key] = value;
                 }
             }
             return new ReadWriteResult<IReadOnlyDictionary<string, IVariableValue>>()
@@ -197,18 +195,17 @@ namespace CMS.Unit.RuntimeValue.Adapters
 
             if (retResult?.Content != null)
             {
-                foreach (var item in retResult.Content)
+                foreach (var item in mapMap)
                 {
-                    var hasOkey = mapMap.FirstOrDefault(x => x.Value == item.Key);
-                    if (hasOkey.Key != null)
+                    if (retResult.Content.TryGetValue(item.Value, out var quality))
                     {
-                        retMap[hasOkey.Key] = item.Value;
-                        if (retResult?.CheckResults != null && retResult.CheckResults.TryGetValue(item.Key, out var value))
+                        retMap[item.Key] = quality;
+                        if (retResult?.CheckResults != null && retResult.CheckResults.TryGetValue(item.Value, out var value))
                         {
                             // The check result found under the wired name is copied under the
                             // point's name as well; the entry under the wired name stays in the
                             // same dictionary.
-                            retResult.CheckResults[hasOkey.Key] = value;
+                            retResult.CheckResults[item.Key] = value;
                         }
                     }
                 }
