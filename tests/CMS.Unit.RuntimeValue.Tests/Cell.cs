@@ -27,7 +27,12 @@ internal sealed class Cell : IDisposable
     private readonly SqliteConnection connection = new("DataSource=:memory:");
     private readonly IReadOnlyList<VarTag> tags;
 
-    public Cell(params VarTag[] tags)
+    public Cell(params VarTag[] tags) : this(tags, tags.Where(x => x.Type == VariableType.Siot).Select(x => x.Name))
+    {
+    }
+
+    /// <summary>A cell whose IoT server knows the tags <paramref name="serverTags"/>.</summary>
+    public Cell(VarTag[] tags, IEnumerable<string> serverTags)
     {
         this.tags = tags;
         connection.Open();
@@ -40,7 +45,7 @@ internal sealed class Cell : IDisposable
             .AddSingleton<IExpressionFunctionProvider, SnapshotCacheFunctionProvider>()
             .AddSingleton<IExpressionInterpreter, ExpressionInterpreter>()
             .AddSingleton<IVariableQueryService>(new VariableQueryService(tags))
-            .AddSingleton(new SiotServerStandIn(tags.Where(x => x.Type == VariableType.Siot).Select(x => x.Name)))
+            .AddSingleton(new SiotServerStandIn(serverTags))
             .AddSingleton<ISiotRemote>(sp => sp.GetRequiredService<SiotServerStandIn>())
             .AddDbContext<RuntimeValueDbContext>(x => x.UseSqlite(connection))
             .AddScoped<IVarDataRepository, VarDataRepository<RuntimeValueDbContext>>()
