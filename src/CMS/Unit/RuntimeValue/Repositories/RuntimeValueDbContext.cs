@@ -1,6 +1,7 @@
 using System.Text.Json;
 using CMS.Unit.RuntimeValue.Models.Entities;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 
 namespace CMS.Unit.RuntimeValue.Repositories;
 
@@ -20,6 +21,10 @@ public class RuntimeValueDbContext(DbContextOptions<RuntimeValueDbContext> optio
         entity.Property(x => x.Id).ValueGeneratedNever();
         entity.Property(x => x.ExitClientValue).HasConversion(
             x => JsonSerializer.Serialize(x, JsonSerializerOptions.Default),
-            x => JsonSerializer.Deserialize<Dictionary<string, string?>>(x, JsonSerializerOptions.Default));
+            x => JsonSerializer.Deserialize<Dictionary<string, string?>>(x, JsonSerializerOptions.Default),
+            new ValueComparer<Dictionary<string, string?>?>(
+                (a, b) => JsonSerializer.Serialize(a, JsonSerializerOptions.Default) == JsonSerializer.Serialize(b, JsonSerializerOptions.Default),
+                x => JsonSerializer.Serialize(x, JsonSerializerOptions.Default).GetHashCode(),
+                x => x == null ? null : new Dictionary<string, string?>(x)));
     }
 }
