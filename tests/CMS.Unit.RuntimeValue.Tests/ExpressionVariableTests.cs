@@ -48,6 +48,7 @@ public class ExpressionVariableTests
         Assert.Equal(DataQuality.NotFound, read.Content["Nope"].DataQuality);
         Assert.Equal(ReadWriteCodeResult.SomeFailed, read.Code);
         Assert.Equal(ReadWriteCodeResult.NoAction, expression.ReadVariable(["C"]).Code);
+        Assert.Equal(ReadWriteCodeResult.Failed, expression.ReadVariable(["Nope", "U"]).Code);
     }
 
     [Fact]

@@ -210,7 +210,8 @@ namespace CMS.Unit.RuntimeValue.Adapters
                 }
             }
             // Each requested name adds exactly one entry, so results.Count is zero only for an
-            // empty request. A request with an unknown name gives SomeFailed.
+            // empty request. A request with an unknown name gives SomeFailed, one with only
+            // unknown names Failed.
             var resultCode = ReadWriteCodeResult.NoAction;
             if (results.Count == 0)
             {
@@ -218,7 +219,7 @@ namespace CMS.Unit.RuntimeValue.Adapters
             }
             else if (hasErr)
             {
-                resultCode = ReadWriteCodeResult.SomeFailed;
+                resultCode = results.Values.All(x => x.DataQuality == DataQuality.NotFound) ? ReadWriteCodeResult.Failed : ReadWriteCodeResult.SomeFailed;
             }
             return new ReadWriteResult<IReadOnlyDictionary<string, IVariableValue>>()
             {
