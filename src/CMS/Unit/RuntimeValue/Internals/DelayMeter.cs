@@ -44,10 +44,11 @@ internal static class DelayMeter
              {
                  var ctx = (ActivityContext)state!;
                  await Task.Delay(ctx.timeout);
-                 // isDone ensures only one of timeout and SetOk ends the activity; the timeout
-                 // path also needs the entry still present in writeSource.
-                 if (Interlocked.CompareExchange(ref ctx.isDone, 1, 0) == 0
-                 && writeSource.TryRemove(ctx.traceId, out _))
+                 // The timeout path claims isDone only once it has removed the entry from
+                 // writeSource; an entry a caller removed is left to that caller's SetOk. isDone
+                 // ensures only one of timeout and SetOk ends the activity.
+                 if (writeSource.TryRemove(ctx.traceId, out _)
+                 && Interlocked.CompareExchange(ref ctx.isDone, 1, 0) == 0)
                  {
                      ctx.CurrentActivity.AddEvent(new ActivityEvent(
                          "Timeout",
