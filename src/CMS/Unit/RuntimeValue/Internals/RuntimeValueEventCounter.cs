@@ -155,9 +155,9 @@ internal class RuntimeValueEventCounter : IEventCounter<RuntimeValueEventCounter
     public async Task OnceAsync(CancellationToken token = default)
     {
         var taskSource = new TaskCompletionSource();
-        // The registration is never disposed, so a long-lived token keeps this completion source
-        // reachable after the wait ends.
-        if (token.CanBeCanceled) token.Register(() => taskSource.TrySetCanceled());
+        // The registration is disposed when the wait ends, so a long-lived token does not keep
+        // this completion source.
+        using var registration = token.CanBeCanceled ? token.Register(() => taskSource.TrySetCanceled()) : default;
         EventHandler handler = (_, __) =>
         {
             if (AllNotNull) taskSource.TrySetResult();
