@@ -202,8 +202,9 @@ public class SnapshotCacheFunctions
             return null;
         }
 
-        // Two records with equal timestamps give a zero divisor and throw DivideByZeroException.
-        return (values[0].Item2 - values[1].Item2) / (decimal)((values[0].Item1 - values[1].Item1).TotalSeconds);
+        // Two records with equal timestamps have no rate, so they give null.
+        var seconds = (decimal)(values[0].Item1 - values[1].Item1).TotalSeconds;
+        return seconds == 0 ? null : (values[0].Item2 - values[1].Item2) / seconds;
 
 
     }
