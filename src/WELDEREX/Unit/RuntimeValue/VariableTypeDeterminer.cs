@@ -174,8 +174,9 @@ public class VariableTypeDeterminer : VariableAdapterGroup, IVariableTypeDetermi
                     .LoadValues(loadParams.Data)
                     .LoadClientValues(clientInfoService.GetAllClientInfo().Select(x => x.Id).ToArray(), loadParams.Data);
 
-        // Subscribed on every load and removed in UnloadAsync. Loading twice without unloading
-        // attaches the handler twice.
+        // Removed first, so loading twice without unloading attaches the handler once; it is
+        // removed in UnloadAsync.
+        clientInfoService.ClientAdded -= OnClientAdded;
         clientInfoService.ClientAdded += OnClientAdded;
         this.OnLoaded?.Invoke(this, this);
 
@@ -237,8 +238,9 @@ public class VariableTypeDeterminer : VariableAdapterGroup, IVariableTypeDetermi
                 return interpreter.Build(expression, typeof(string), parameters);
             }
         }
-        catch
+        catch (Exception ex)
         {
+            Logger.LogError(ex, "fail to build the expression of {Name}", tag.Name);
             return null;
         }
 
@@ -415,6 +417,7 @@ public class VariableTypeDeterminer : VariableAdapterGroup, IVariableTypeDetermi
         clientInfoService.ClientAdded -= OnClientAdded;
         this.Cache.Clear();
         this.SnapshotCache.Clear();
+        ForEach(x => x.Dispose());
         this.Clear();
     }
 
