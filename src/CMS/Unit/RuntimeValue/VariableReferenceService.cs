@@ -58,9 +58,9 @@ public class VariableReferenceService : IVariableReferenceService
     public async Task<List<VariableReferenceRecord>> FindVariableReferenceBatch(List<string> variablenNames)
     {
         var result = new List<VariableReferenceRecord>();
-        foreach (var workor in _variableReferenceWorkers)
+        foreach (var worker in _variableReferenceWorkers)
         {
-            result.AddRange(await workor.FindVariableReference(variablenNames));
+            result.AddRange(await worker.FindVariableReference(variablenNames));
         }
         return result;
     }
@@ -73,9 +73,9 @@ public class VariableReferenceService : IVariableReferenceService
         }
         // Modules are renamed one at a time; if a worker throws, later workers are not run and
         // earlier renames remain.
-        foreach (var workor in _variableReferenceWorkers)
+        foreach (var worker in _variableReferenceWorkers)
         {
-            await workor.RedirectVariableReference(variablenNamePairs);
+            await worker.RedirectVariableReference(variablenNamePairs);
         }
     }
 }

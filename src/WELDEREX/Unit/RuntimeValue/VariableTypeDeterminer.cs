@@ -317,10 +317,10 @@ public class VariableTypeDeterminer : VariableAdapterGroup, IVariableTypeDetermi
 
         activity?.SetTag("variable", string.Join(",", names));
         activity?.SetTag("origin.traceid", traceId);
-        var rerult = await base.ReadVariableAsync(names, traceId, token);
+        var result = await base.ReadVariableAsync(names, traceId, token);
         DelayMeter.readDelay.Add(Stopwatch.GetElapsedTime(delayProfile).TotalMilliseconds);
-        rerult.TraceId = activity?.TraceId.ToString();
-        return rerult;
+        result.TraceId = activity?.TraceId.ToString();
+        return result;
     }
 
     public override async Task<ReadWriteResult<IReadOnlyDictionary<string, DataQuality?>>> WriteVariableAsync(IReadOnlyDictionary<string, object?> variables, Guid? traceId = null, IEnumerable<string>? notifyVariables = default, bool force = false, CancellationToken token = default)
@@ -344,14 +344,14 @@ public class VariableTypeDeterminer : VariableAdapterGroup, IVariableTypeDetermi
             // name.
             activity?.SetTag($"variable.{item.Key}", item.Value);
         }
-        var rerult = await base.WriteVariableAsync(variables, traceId, notifyVariables, force, token);
+        var result = await base.WriteVariableAsync(variables, traceId, notifyVariables, force, token);
         DelayMeter.writeDelay.Add(Stopwatch.GetElapsedTime(delayProfile).TotalMilliseconds);
         // The base result may be null, and then it is returned as is.
-        if (rerult is not null)
+        if (result is not null)
         {
-            rerult.TraceId = activity?.TraceId.ToString();
+            result.TraceId = activity?.TraceId.ToString();
         }
-        return rerult;
+        return result;
     }
 
     public async Task UnloadAsync()

@@ -119,18 +119,18 @@ namespace CMS.Unit.RuntimeValue.Adapters
                                 CancellationToken token = default)
         {
             //需要读的变量
-            var mapMap = GetReplaceNames(names, VariableConfig.ReadWriteMode.Read);
+            var replaceNames = GetReplaceNames(names, VariableConfig.ReadWriteMode.Read);
 
             // Distinct stops a wired variable that is shared by several points from being read
             // more than once.
-            var retResult = await this.RootAdapter.ReadVariableAsync(mapMap.Values.Distinct().ToList(), traceId, token);
+            var retResult = await this.RootAdapter.ReadVariableAsync(replaceNames.Values.Distinct().ToList(), traceId, token);
             var retMap = new Dictionary<string, IVariableValue>();
 
             if (retResult?.Content != null)
             {
                 // Every point gets the value of its wired variable, also where several points
                 // share one.
-                foreach (var item in mapMap)
+                foreach (var item in replaceNames)
                 {
                     if (retResult.Content.TryGetValue(item.Value, out var value))
                         retMap[item.Key] = value;
@@ -148,7 +148,7 @@ namespace CMS.Unit.RuntimeValue.Adapters
                                     IReadOnlyDictionary<string, object> variables, System.Guid? traceId = null, bool force = false,
                                     CancellationToken token = default)
         {
-            var mapMap = GetReplaceNames(variables.Keys.ToList(), VariableConfig.ReadWriteMode.Write);
+            var replaceNames = GetReplaceNames(variables.Keys.ToList(), VariableConfig.ReadWriteMode.Write);
 
             var retMap = new Dictionary<string, DataQuality?>();
             var varDict = new Dictionary<string, object>();
@@ -157,7 +157,7 @@ namespace CMS.Unit.RuntimeValue.Adapters
             {
                 // Names that are not mapped, or whose mode does not allow writing, are reported
                 // with a null quality and are not sent to the parent.
-                if (false == mapMap.TryGetValue(item.Key, out var innerName))
+                if (false == replaceNames.TryGetValue(item.Key, out var innerName))
                 {
                     retMap[item.Key] = null;
                     continue;
@@ -168,15 +168,15 @@ namespace CMS.Unit.RuntimeValue.Adapters
             }
 
 
-            var backFoceSet = new HashSet<string>();
-            foreach (var item in mapMap)
+            var notifyVariables = new HashSet<string>();
+            foreach (var item in replaceNames)
             {
                 var mapping = GetIoMapping(item.Key);
                 // Points that are not Write-only are collected by their own name; Write-only
                 // points are left out of this set.
                 if (mapping != null && mapping.Mode != VariableConfig.ReadWriteMode.Write)
                 {
-                    backFoceSet.Add(item.Key);
+                    notifyVariables.Add(item.Key);
                 }
             }
 
@@ -191,11 +191,11 @@ namespace CMS.Unit.RuntimeValue.Adapters
                 };
             }
 
-            var retResult = await RootAdapter.WriteVariableAsync(varDict, traceId, backFoceSet, force, token);
+            var retResult = await RootAdapter.WriteVariableAsync(varDict, traceId, notifyVariables, force, token);
 
             if (retResult?.Content != null)
             {
-                foreach (var item in mapMap)
+                foreach (var item in replaceNames)
                 {
                     if (retResult.Content.TryGetValue(item.Value, out var quality))
                     {

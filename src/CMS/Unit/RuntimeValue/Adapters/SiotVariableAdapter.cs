@@ -81,9 +81,9 @@ public class SiotVariableAdapter : KnowsVariableAdapter
     /// <param name="names"></param>
     /// <param name="mode"></param>
     /// <returns></returns>
-    private IReadOnlyList<string> GetValiableVariables(IEnumerable<string> names, ReadWriteMode? mode)
+    private IReadOnlyList<string> GetAvailableVariables(IEnumerable<string> names, ReadWriteMode? mode)
     {
-        List<string> avaliableNames = new List<string>();
+        List<string> availableNames = new List<string>();
         foreach (var name in names)
         {
             // A variable is selected when it has a config and its ReadWriteMode is None or equals
@@ -96,9 +96,9 @@ public class SiotVariableAdapter : KnowsVariableAdapter
                 continue;
             if (config.ReadWriteMode != ReadWriteMode.None)
                 if (mode != config.ReadWriteMode) continue;
-            avaliableNames.Add(name);
+            availableNames.Add(name);
         }
-        return avaliableNames;
+        return availableNames;
     }
 
     /// <summary>
@@ -113,16 +113,16 @@ public class SiotVariableAdapter : KnowsVariableAdapter
     {
         // Reads are limited to variables whose mode is Output or None. Unknown names are dropped
         // before the remote call.
-        names = GetValiableVariables(names, ReadWriteMode.Output);
+        names = GetAvailableVariables(names, ReadWriteMode.Output);
         var result = await SiotRemote.ReadTagsAsync(names, ReadTagMode, traceId ?? Guid.NewGuid());
         return new ReadWriteResult<IReadOnlyDictionary<string, IVariableValue>>()
         {
             Code = result.Code,
-            Content = result.Content.ToDictionary(x => x.Key, IVariableValue (x) => ConverValue(x))
+            Content = result.Content.ToDictionary(x => x.Key, IVariableValue (x) => ConvertValue(x))
         };
         // The raw tag data is converted with the tag's own type, and the quality comes from the
         // remote service unchanged.
-        IVariableValue ConverValue(KeyValuePair<string, SiotTagValue> x)
+        IVariableValue ConvertValue(KeyValuePair<string, SiotTagValue> x)
         {
             var tag = GetTag(x.Key);
             return new VariableValue
@@ -155,10 +155,10 @@ public class SiotVariableAdapter : KnowsVariableAdapter
     {
         // Only names whose config allows Input pass. A name with no config, or with a null config,
         // is dropped here before any value is checked, so it gets no quality entry at all.
-        var avaliableNames = GetValiableVariables(variables.Keys, ReadWriteMode.Input);
+        var availableNames = GetAvailableVariables(variables.Keys, ReadWriteMode.Input);
         // Nothing writable means no remote call. This counts as success with an empty quality map,
         // not as the Unknown result returned further down.
-        if (avaliableNames.Count == 0)
+        if (availableNames.Count == 0)
             return new ReadWriteResult<IReadOnlyDictionary<string, DataQuality?>>()
             {
                 Code = ReadWriteCodeResult.Succeed,
@@ -168,7 +168,7 @@ public class SiotVariableAdapter : KnowsVariableAdapter
         Dictionary<string, DataQuality?> tagQualities = new Dictionary<string, DataQuality?>();
         Dictionary<string, string?> writeValues = new Dictionary<string, string?>();
         Dictionary<string, VarValueCheckResult> checkResults = new Dictionary<string, VarValueCheckResult>();
-        foreach (var kv in variables.Where(x => avaliableNames.Contains(x.Key)))
+        foreach (var kv in variables.Where(x => availableNames.Contains(x.Key)))
         {
             var tag = GetTag(kv.Key);
             if (tag == null) continue;

@@ -207,8 +207,8 @@ internal class RuntimeValueEventCounter : IEventCounter<RuntimeValueEventCounter
         // source.
         if (!forProviderNames.Contains(payload.TraceEvent?.ProviderName ?? payload.EventSource.Name)) return;
         if (payload.Name is null) return;
-        if (!valueSetter.TryGetValue(payload.Name, out var sether)) return;
-        sether(this, payload);
+        if (!valueSetter.TryGetValue(payload.Name, out var setter)) return;
+        setter(this, payload);
         OnUpdated(payload);
     }
     protected virtual void OnUpdated(ICounterPayload payload)
