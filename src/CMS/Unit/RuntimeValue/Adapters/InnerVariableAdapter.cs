@@ -15,17 +15,17 @@ public class InnerVariableAdapter :
     private readonly object locker = new object();
     private readonly ImmutableHashSet<string> supportVariables;
 
-    private readonly Dictionary<string, InnerVariableBox> varableBoxs;
+    private readonly Dictionary<string, InnerVariableBox> variableBoxes;
 
     public InnerVariableAdapter(IReadOnlyList<VariableInfo> varables, IVariableDataCachePool dataCache) : base(dataCache)
     {
         // Duplicate names collapse to one box and the last VariableInfo in the list wins. The
         // lookup stays keyed on the name, which is case-sensitive under the default comparer.
-        varableBoxs = varables.GroupBy(x => x.Name).ToDictionary(x => x.Key, x => new InnerVariableBox(x.Key, x.Last()));
+        variableBoxes = varables.GroupBy(x => x.Name).ToDictionary(x => x.Key, x => new InnerVariableBox(x.Key, x.Last()));
 
         // The supported-name set is built once from the boxes and never changes, so boxes are
         // neither added nor removed after construction.
-        supportVariables = ImmutableHashSet.CreateRange(varableBoxs.Keys);
+        supportVariables = ImmutableHashSet.CreateRange(variableBoxes.Keys);
     }
 
     public override string Name => "inner";
@@ -43,7 +43,7 @@ public class InnerVariableAdapter :
 
     private InnerVariableBox? GetBox(string name)
     {
-        varableBoxs.TryGetValue(name, out InnerVariableBox? box);
+        variableBoxes.TryGetValue(name, out InnerVariableBox? box);
         return box;
     }
 
@@ -53,7 +53,7 @@ public class InnerVariableAdapter :
     /// </summary>
     public Dictionary<string, InnerVariableBox> DangerouGetVariableBox()
     {
-        return varableBoxs;
+        return variableBoxes;
     }
 
     /// <summary>
@@ -63,7 +63,7 @@ public class InnerVariableAdapter :
     {
         // Only Global-scope variables are seeded here; Client-scope variables are seeded per
         // client through LoadClientValues.
-        var innerscope = varableBoxs.Where(x => x.Value.Tag.ScopeType == VariableScopeType.Global);
+        var innerscope = variableBoxes.Where(x => x.Value.Tag.ScopeType == VariableScopeType.Global);
         var lvs = new Dictionary<string, IVariableValue>();
         foreach (var item in innerscope)
         {
@@ -128,7 +128,7 @@ public class InnerVariableAdapter :
 
     public InnerVariableAdapter LoadClientValues(string clientId, Models.Entities.VarData[] data)
     {
-        var clientScopeVariables = varableBoxs.Where(x => x.Value.Tag.ScopeType == VariableScopeType.Client);
+        var clientScopeVariables = variableBoxes.Where(x => x.Value.Tag.ScopeType == VariableScopeType.Client);
         var lvs = new Dictionary<string, IVariableValue>();
         foreach (var item in clientScopeVariables)
         {
@@ -192,38 +192,37 @@ public class InnerVariableAdapter :
             RuntimeValueActivitySource.GotLock(traceId);
             foreach (var var in variables)
             {
-                if (varableBoxs.TryGetValue(var.Key, out var box))
+                if (variableBoxes.TryGetValue(var.Key, out var box))
                 {
-                    var tag = GetBox(var.Key);
                     //自动模式不开启强制写入，则拒绝写入
-                    if (!force && tag.InnerConfig.ReadWriteMode == ReadWriteMode.Redaonly)
+                    if (!force && box.InnerConfig.ReadWriteMode == ReadWriteMode.Redaonly)
                     {
-                        RuntimeValueActivitySource.InnerVairableNotFoundOrReadWriteonly(traceId, var.Key, tag.InnerConfig.ReadWriteMode);
+                        RuntimeValueActivitySource.InnerVairableNotFoundOrReadWriteonly(traceId, var.Key, box.InnerConfig.ReadWriteMode);
                         continue;
                     }
                     // The previous value is captured before the box is replaced, so the trace can
                     // show the old and new values.
-                    string prev = tag.value?.Value?.ToString();
+                    string prev = box.value?.Value?.ToString();
                     try
                     {
                         box.value = new VariableValue
                         {
                             DataQuality = DataQuality.GoodPostLocalOverwrite,
-                            Tag = tag.Tag,
+                            Tag = box.Tag,
                             UpdateTime = DateTime.Now,
                             //value可能为引擎里的值（不是uint/int/string），这个值和LastValue和User是独立的
-                            Value = VarValueConverter.ToValueCLR(var.Value, tag.Tag.DataType)
+                            Value = VarValueConverter.ToValueCLR(var.Value, box.Tag.DataType)
                         };
                         ret[var.Key] = DataQuality.GoodPostLocalOverwrite;
                         count++;
-                        RuntimeValueActivitySource.InnerSetValue(traceId, tag.Tag.Id, tag.Tag.Name, prev, box.value?.Value?.ToString());
+                        RuntimeValueActivitySource.InnerSetValue(traceId, box.Tag.Id, box.Tag.Name, prev, box.value?.Value?.ToString());
                     }
                     catch (Exception ex)
                     {
                         // On a conversion failure the box keeps its previous value. Only the
                         // returned quality reports the failure.
                         ret[var.Key] = DataQuality.BadOfflineOrInaccess;
-                        RuntimeValueActivitySource.InnerSetValueFail(traceId, tag.Tag.Id, tag.Tag.Name, prev, var.Value?.ToString(), ex.ToString());
+                        RuntimeValueActivitySource.InnerSetValueFail(traceId, box.Tag.Id, box.Tag.Name, prev, var.Value?.ToString(), ex.ToString());
                     }
 
                 }
@@ -282,7 +281,7 @@ public class InnerVariableAdapter :
             {
                 // Writeonly variables are treated like unknown names: they are traced and left out
                 // of the result.
-                if (varableBoxs.TryGetValue(name, out var box) && box.InnerConfig.ReadWriteMode != ReadWriteMode.Writeonly)
+                if (variableBoxes.TryGetValue(name, out var box) && box.InnerConfig.ReadWriteMode != ReadWriteMode.Writeonly)
                 {
                     if (readFromCache)
                     {
@@ -346,7 +345,7 @@ public class InnerVariableAdapter :
     /// <summary>
     ///     返回在多个adpter时可使用的运行时变量
     /// </summary>
-    public IEnumerable<VariableInfo> Lookup() => varableBoxs.Values.Select(box => box.Tag);
+    public IEnumerable<VariableInfo> Lookup() => variableBoxes.Values.Select(box => box.Tag);
 
     public override ReadWriteMode? GetReadWriteMode(string name)
     {
